@@ -19,6 +19,11 @@ namespace GestionArchivePop
 		private	string		applicationCible;
 		private	string		periode;
 		private string		typeArchive;
+		private string		statut;
+		private string		nbPartiesArchive;
+		private string		numeroArchive;
+		private string		datafileName;
+		private string		archiveID;
 
 
 		private	string		archiveFilePath;
@@ -139,6 +144,66 @@ namespace GestionArchivePop
 				archiveFilePath = value;
 			}
 		}
+
+		public	string Statut
+		{
+			get
+			{
+				return statut;
+			}
+			set
+			{
+				statut = value;
+			}
+		}
+
+		public	string NbPartiesArchive
+		{
+			get
+			{
+				return nbPartiesArchive;
+			}
+			set
+			{
+				nbPartiesArchive = value;
+			}
+		}
+
+		public	string NumeroArchive
+		{
+			get
+			{
+				return numeroArchive;
+			}
+			set
+			{
+				numeroArchive = value;
+			}
+		}
+
+		public	string DatafileName
+		{
+			get
+			{
+				return datafileName;
+			}
+			set
+			{
+				datafileName = value;
+			}
+		}
+
+		public	string ArchiveID
+		{
+			get
+			{
+				return archiveID;
+			}
+			set
+			{
+				archiveID = value;
+			}
+		}
 		#endregion
 
 		//constructeur
@@ -240,6 +305,31 @@ namespace GestionArchivePop
 					oFichierDesc.WriteCData (champPMSI);
 					oFichierDesc.WriteEndElement ();
 
+					//statut
+					oFichierDesc.WriteStartElement ("Statut");
+					oFichierDesc.WriteCData (statut);
+					oFichierDesc.WriteEndElement ();
+
+					//nombre de parties de l'archive
+					oFichierDesc.WriteStartElement ("NbPartiesArchive");
+					oFichierDesc.WriteCData (nbPartiesArchive);
+					oFichierDesc.WriteEndElement ();
+
+					//numéro de l'archive
+					oFichierDesc.WriteStartElement ("NumeroArchive");
+					oFichierDesc.WriteCData (numeroArchive);
+					oFichierDesc.WriteEndElement ();
+
+					//nom du fichier de données
+					oFichierDesc.WriteStartElement ("DatafileName");
+					oFichierDesc.WriteCData (datafileName);
+					oFichierDesc.WriteEndElement ();
+
+					//identifiant de l'archive
+					oFichierDesc.WriteStartElement ("ArchiveID");
+					oFichierDesc.WriteCData (archiveID);
+					oFichierDesc.WriteEndElement ();
+
 				// WriteEndDocument closes ArchivePOP and any element still open.
 				oFichierDesc.WriteEndDocument();
 
@@ -261,6 +351,50 @@ namespace GestionArchivePop
 			
 			//efface les fichiers de travail
 			aListeFichiersTemporaires.Delete();
+		}
+
+		/// <summary>
+		/// Rouvre l'archive construite et vérifie qu'elle contient data.zip, data.mnf, desc.xml et
+		/// desc.mnf, et que chaque manifeste contient l'empreinte de son fichier.
+		/// </summary>
+		public	void verifieArchive(string sArchivePath)
+		{
+			string sRepTemp = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+			Directory.CreateDirectory(sRepTemp);
+			try
+			{
+				using (System.IO.Compression.ZipArchive oZip = System.IO.Compression.ZipFile.OpenRead(sArchivePath))
+				{
+					foreach (string sNom in new string[] {"data.zip", "data.mnf", "desc.xml", "desc.mnf"})
+					{
+						System.IO.Compression.ZipArchiveEntry oEntree = oZip.GetEntry(sNom);
+						if (oEntree == null)
+							throw new System.Exception("Archive incomplète : " + sNom + " absent de " + sArchivePath);
+						System.IO.Compression.ZipFileExtensions.ExtractToFile(oEntree, Path.Combine(sRepTemp, sNom));
+					}
+				}
+				foreach (string sNom in new string[] {"data", "desc"})
+				{
+					string sFichier = Path.Combine(sRepTemp, sNom + (sNom == "data" ? ".zip" : ".xml"));
+					if (File.ReadAllText(Path.Combine(sRepTemp, sNom + ".mnf")) != OControlIntegrite.CalculHashFile(sFichier))
+						throw new System.Exception("Archive altérée : l'empreinte de " + Path.GetFileName(sFichier) + " ne correspond pas à " + sNom + ".mnf");
+				}
+			}
+			finally
+			{
+				Directory.Delete(sRepTemp, true);
+			}
+		}
+
+		/// <summary>
+		/// Vide la liste des fichiers et les valeurs descriptives pour repartir d'une archive vierge.
+		/// </summary>
+		public	void razArchive()
+		{
+			aListeFichiers.Clear();
+			finess = annee = applicationGeneratrice = signatureApplicationGeneratrice = null;
+			champPMSI = applicationCible = periode = typeArchive = archiveFilePath = null;
+			statut = nbPartiesArchive = numeroArchive = datafileName = archiveID = null;
 		}
 	}
 }

@@ -5,7 +5,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.Data.OleDb;
 using System.Text.RegularExpressions;
-using PIVOINE.traitement;
+using traitement;
 using QUATEVIA.API.PP.PSY.PIVOINE;
 using UtilPOP;
 
@@ -1256,7 +1256,7 @@ namespace PIVOINE
 		public void CreaSignManif(string sFicASigner, string sFicManif)
 		{
 			ControlIntegrite oCtlInt = new ControlIntegrite();
-			string sSigManif = ControlIntegrite.CalculHashFile(sFicASigner);
+			string sSigManif = oCtlInt.CalculHashFile(sFicASigner);
 			System.IO.StreamWriter sWr = new System.IO.StreamWriter(sFicManif, false, System.Text.Encoding.Default);
 			sWr.WriteLine(sSigManif);
 			sWr.Close();

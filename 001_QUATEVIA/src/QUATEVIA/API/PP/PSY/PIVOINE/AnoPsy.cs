@@ -718,6 +718,7 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
                 _maConnexion.Open();
                 
                 // Préparation de la DB
+                Init_DB_R3A();
                 QUATEVIA.API.PP.UTILS.BD.BDLib db = new QUATEVIA.API.PP.UTILS.BD.BDLib(ConnectionString);
                 db.doREQ_ACT("CREATE INDEX idxmmd ON RIM_VAR(NOBS ASC)");
                 
