@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using QUATEVIA.API.PP.COMMUN.MAGIC;
@@ -110,7 +111,9 @@ namespace PIVOINE.Tests
 					((IButtonControl)f.AcceptButton).PerformClick();
 					continue;
 				}
-				Messages.Add(string.Join(" ", Controles(f).Where(c => !(c is Button)).Select(c => c.Text).Where(t => t.Length > 0)));
+				// a message box paints its text itself: read it from the form (Mono's msgbox_text)
+				FieldInfo texte = f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+				Messages.Add(texte != null ? (string)texte.GetValue(f) : f.Text);
 				f.DialogResult = DialogResult.Yes;
 			}
 		}

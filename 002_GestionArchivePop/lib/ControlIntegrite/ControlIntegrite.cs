@@ -29,7 +29,7 @@ namespace UtilPOP
 		/// <summary>
 		/// Retourne une signature unique des fichiers de la liste, pris dans leur ordre : MD5 de
 		/// la suite de leurs empreintes. Les cases vides de la liste sont ignorées ; un fichier
-		/// listé mais absent est une erreur.
+		/// listé mais absent est une erreur (l'ouverture du fichier échoue).
 		/// </summary>
 		public static string CalculVersion(string[] aFichiers)
 		{
@@ -39,8 +39,6 @@ namespace UtilPOP
 			{
 				if (sFichier == null || sFichier.Length == 0)
 					continue;
-				if (!File.Exists(sFichier))
-					throw new FileNotFoundException("Fichier introuvable : " + sFichier, sFichier);
 				sb.Append(oCtlInt.CalculHashFile(sFichier));
 			}
 			return EnHexa(new MD5CryptoServiceProvider().ComputeHash(Encoding.ASCII.GetBytes(sb.ToString())));

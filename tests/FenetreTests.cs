@@ -1,0 +1,146 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Xunit;
+
+namespace PIVOINE.Tests
+{
+	/// <summary>
+	/// The window's jobs, driven as a user drives them, from a copy of the built install folder;
+	/// the working folder lives under a temporary XDG_CONFIG_HOME.
+	/// </summary>
+	public class FenetreTests : IDisposable
+	{
+		private readonly string home = Path.Combine(Path.GetTempPath(), "pivoine-tests", Guid.NewGuid().ToString("N"));
+		private readonly string trav;
+		private readonly frmPIVOINE fenetre;
+		private readonly Dialogues dialogues;
+
+		public FenetreTests()
+		{
+			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", home);
+			trav = Path.Combine(home, "QUATEVIA", "PIVOINE");
+			Directory.CreateDirectory(trav);
+			File.WriteAllText(Path.Combine(trav, "pivoine.ini"), "[Traitements]\nTrimestre=3\nAnnee=2007\nStatut=1\n");
+			fenetre = new frmPIVOINE();
+			dialogues = new Dialogues(fenetre);
+			fenetre.Show();
+			Application.DoEvents();
+		}
+
+		public void Dispose()
+		{
+			dialogues.Dispose();
+			fenetre.Dispose();
+		}
+
+		private T Champ<T>(string nom)
+		{
+			return (T)typeof(frmPIVOINE).GetField(nom, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(fenetre);
+		}
+
+		private void Clic(string methode)
+		{
+			typeof(frmPIVOINE).GetMethod(methode, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(fenetre, new object[] { null, EventArgs.Empty });
+		}
+
+		private string Ini(string cle)
+		{
+			return new Ini.IniFile(Path.Combine(trav, "pivoine.ini")).IniReadValue("Traitements", cle);
+		}
+
+		[Fact]
+		public void Window_restores_period_and_status_from_pivoine_ini_and_saves_them_on_close()
+		{
+			Assert.Equal("PIVOINE 1.0.0", fenetre.Text);
+			Assert.Equal("Trimestres 1, 2 et 3", Champ<ComboBox>("cbTrimestre").Text);
+			Assert.Equal("2007", Champ<ComboBox>("cbAnnee").Text);
+			Assert.True(Champ<RadioButton>("stateDGF").Checked);
+			Assert.True(File.Exists(Path.Combine(trav, "doc", "pivoine.pdf")));
+
+			Champ<ComboBox>("cbTrimestre").SelectedIndex = 4;
+			Champ<ComboBox>("cbAnnee").SelectedIndex = 2;
+			Champ<RadioButton>("stateOQN").Checked = true;
+			fenetre.Close();
+
+			Assert.Equal("0", Ini("Trimestre"));
+			Assert.Equal("2008", Ini("Annee"));
+			Assert.Equal("2", Ini("Statut"));
+		}
+
+		[Fact]
+		public void Choosing_an_RPS_file_reads_its_FINESS_and_refuses_a_file_without_one()
+		{
+			string dir = Donnees.DossierTravail();
+			string bon = Donnees.Ecrire(dir, "rps.txt", Donnees.Rps("IPP1", "S1", "10012008", "", "10012008", "31012008", "F200"));
+			string mauvais = Donnees.Ecrire(dir, "autre.txt", "7500000X1" + Donnees.GEO + "P05");
+
+			dialogues.FichiersAChoisir.Enqueue(bon);
+			Clic("btnRPS_Click");
+			Assert.Equal(bon, Champ<TextBox>("edtFicRPS").Text);
+			Assert.Equal("PIVOINE 1.0.0  [" + Donnees.EJ + "]", fenetre.Text);
+			Assert.Equal(Donnees.GEO, Ini("FINESS_GEO"));
+
+			dialogues.FichiersAChoisir.Enqueue(mauvais);
+			Clic("btnFicRPA_Click");
+			Assert.Equal("", Champ<TextBox>("edtFicRPA").Text);
+			Assert.Contains(dialogues.Messages, m => m.Contains("Format du FINESS [7500000X1] incorrect"));
+			Assert.Equal("PIVOINE 1.0.0  [" + Donnees.EJ + "]", fenetre.Text);
+
+			Clic("btnEffRPS_Click");
+			Assert.Equal("PIVOINE 1.0.0", fenetre.Text);
+			Assert.Equal("", Ini("FINESS_EJ"));
+		}
+
+		[Fact]
+		public void Traiter_builds_the_verified_archive_of_the_run_and_its_backup()
+		{
+			string dir = Donnees.DossierTravail();
+			string rps = Donnees.Ecrire(dir, "rps.txt",
+				Donnees.Rps("IPP0001", "S1", "10012008", "", "10012008", "31012008", "F200"),
+				Donnees.Rps("IPP0002", "S2", "05022008", "20022008", "05022008", "20022008", "F322"));
+			string rpa = Donnees.Ecrire(dir, "rpa.txt", Donnees.Rpa("IPP0001", "15012008", "F200"));
+			// no HOSP-PMSI file: the window offers to generate it from the RPS, and the stay
+			// numbers then stand as administrative numbers
+			string ah = Donnees.Ecrire(dir, "ah.txt", Donnees.AnoHosp102("ANO1ANO1ANO1ANO1A", "S1"), Donnees.AnoHosp133("ANO2ANO2ANO2ANO2A", "S2"));
+			foreach (string f in new[] { rps, rpa, ah })
+				dialogues.FichiersAChoisir.Enqueue(f);
+			Clic("btnRPS_Click");
+			Clic("btnFicRPA_Click");
+			Clic("btnANOHOSP_Click");
+			Champ<ComboBox>("cbTrimestre").SelectedIndex = 0;
+			Champ<ComboBox>("cbAnnee").SelectedIndex = 2;
+
+			Exception fin = Record.Exception(() => Clic("BtnTraiter_Click"));
+
+			// the reports are then handed to the desktop's viewer, which Mono here cannot start
+			Assert.IsType<System.ComponentModel.Win32Exception>(fin.InnerException);
+			Assert.Contains(dialogues.Messages, m => m.StartsWith("Vous n'avez pas indiqué de fichier HOSP-PMSI"));
+			Assert.DoesNotContain(dialogues.Messages, m => m.StartsWith("Problème"));
+			string seeker = Donnees.EJ + ".2008.1";
+			Assert.Equal(new[] { seeker + ".rimp.zip" }, Directory.GetFiles(Path.Combine(trav, "export")).Select(Path.GetFileName));
+			using (ZipArchive archive = ZipFile.OpenRead(Path.Combine(trav, "export", seeker + ".rimp.zip")))
+			{
+				Assert.Equal(new[] { "data.zip", "data.mnf", "desc.xml", "desc.mnf" }, archive.Entries.Select(e => e.Name));
+				string desc = new StreamReader(archive.GetEntry("desc.xml").Open()).ReadToEnd();
+				Assert.Contains("<Statut><![CDATA[dgf]]></Statut>", desc);
+				Assert.Contains("<Periode><![CDATA[03]]></Periode>", desc);
+				using (ZipArchive data = new ZipArchive(archive.GetEntry("data.zip").Open()))
+				{
+					Assert.Equal(new[] { ".rpsa", ".ctls", ".ano", ".r3a", ".ctla" }.Select(e => seeker + e), data.Entries.Select(e => e.Name));
+					string ano = new StreamReader(data.GetEntry(seeker + ".ano").Open()).ReadToEnd();
+					Assert.Contains("ANO1ANO1ANO1ANO1A", ano);
+					Assert.Contains("ANO2ANO2ANO2ANO2A", ano);
+				}
+			}
+			string sauvegarde = Directory.GetDirectories(Path.Combine(trav, "sauvegarde")).Single();
+			using (ZipArchive entree = ZipFile.OpenRead(Directory.GetFiles(sauvegarde, "*.in.zip").Single()))
+				Assert.Contains(seeker + ".hosp_pmsi.autogen.txt", entree.Entries.Select(e => e.Name));
+			using (ZipArchive sortie = ZipFile.OpenRead(Directory.GetFiles(sauvegarde, "*.out.zip").Single()))
+				Assert.Contains(seeker + ".chainage.log.txt", sortie.Entries.Select(e => e.Name));
+		}
+	}
+}
