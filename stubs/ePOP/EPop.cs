@@ -9,7 +9,8 @@ class EPop
 {
 	static int Main()
 	{
-		string dir = AppDomain.CurrentDomain.BaseDirectory;
+		// started as "<folder>\e-POP.exe", its own path may hold backslashes
+		string dir = Path.GetDirectoryName(typeof(EPop).Assembly.Location.Replace('\\', '/'));
 		string section = "", nomfic = null;
 		foreach (string raw in File.ReadAllLines(Path.Combine(dir, "epop.ini")))
 		{
