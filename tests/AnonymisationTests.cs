@@ -85,12 +85,15 @@ namespace PIVOINE.Tests
 			string rpa = Donnees.Ecrire(dir, "rpa.txt",
 				Donnees.Rpa("IPP0001", "15012008", "F200", "F321"),
 				Donnees.Rpa("IPP0002", "16012008", "W999", "X000"),
-				Donnees.Rpa("IPP0003", "31022008", "F200"));
+				Donnees.Rpa("IPP0003", "31022008", "F200"),
+				Donnees.Rpa("", "17012008", "F200"));
 
 			Ano(rpa).AnonymiserRPA();
 
 			string[] r3a = Lire("wks/rpa.r3a");
-			Assert.Equal(2, r3a.Length);
+			Assert.Equal(3, r3a.Length);
+			// born 15/06/1970: 37 years old, with or without an IPP
+			Assert.All(r3a, l => Assert.Equal("037   ", l.Substring(44, 6)));
 			Assert.All(r3a, l => Assert.DoesNotContain("IPP000", l));
 			Assert.All(r3a, l => Assert.StartsWith(Donnees.EJ + "P26P06" + Donnees.GEO, l));
 			Assert.EndsWith("00000001" + "012008" + "EL01M10" + "F200  1F321  ", r3a[0].Replace(r3a[0].Substring(r3a[0].Length - 47, 10), ""));
