@@ -82,7 +82,8 @@ namespace PIVOINE.Tests
 
 	/// <summary>
 	/// Answers the program's dialog boxes while a test drives the window: records the text of
-	/// each one and answers Yes (OK); a file dialog gets the next name of FichiersAChoisir.
+	/// each one and answers Yes (OK), or accepts a folder dialog as preset; a file dialog gets the
+	/// next name of FichiersAChoisir.
 	/// </summary>
 	sealed class Dialogues : IDisposable
 	{
@@ -114,7 +115,10 @@ namespace PIVOINE.Tests
 				// a message box paints its text itself: read it from the form (Mono's msgbox_text)
 				FieldInfo texte = f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
 				Messages.Add(texte != null ? (string)texte.GetValue(f) : f.Text);
-				f.DialogResult = DialogResult.Yes;
+				if (texte == null && f.AcceptButton != null)
+					f.AcceptButton.PerformClick();
+				else
+					f.DialogResult = DialogResult.Yes;
 			}
 		}
 

@@ -142,5 +142,21 @@ namespace PIVOINE.Tests
 			using (ZipArchive sortie = ZipFile.OpenRead(Directory.GetFiles(sauvegarde, "*.out.zip").Single()))
 				Assert.Contains(seeker + ".chainage.log.txt", sortie.Entries.Select(e => e.Name));
 		}
+
+		[Fact]
+		public void Adding_to_the_e_POP_basket_hands_the_archive_over_and_remembers_where_e_POP_is()
+		{
+			string epop = Path.GetFullPath(Path.Combine(Donnees.Installation, "..", "e-POP"));
+			string archive = Donnees.EJ + ".2008.1.rimp.zip";
+			File.WriteAllText(Path.Combine(trav, "export", archive), "");
+			typeof(frmPIVOINE).GetField("bTt_Valid", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(fenetre, true);
+			Champ<FolderBrowserDialog>("fbdSvExp").SelectedPath = epop;
+
+			Clic("btnAjePOP_Click");
+			Clic("btnAjePOP_Click");
+
+			Assert.Single(dialogues.Messages, m => m.StartsWith("L'application e-POP ne se trouve pas dans le répertoire par défaut"));
+			Assert.EndsWith("\\export\\" + archive, new Ini.IniFile(Path.Combine(epop, "epop.ini")).IniReadValue("export", "nomfic"));
+		}
 	}
 }

@@ -1674,7 +1674,7 @@ namespace PIVOINE
 		private string LireEPOP() 
 		{
 			Ini.IniFile _ini= new Ini.IniFile(RepTrav+"\\pivoine.ini");
-			return _ini.IniReadValue("Export","ePOP");
+			return _ini.IniReadValue("Param","RepEpop");
 		}
 
 		private void EcritEPOP(string sDossier) 
@@ -1999,7 +1999,7 @@ namespace PIVOINE
 		private void btnAjePOP_Click(object sender, System.EventArgs e)
 		{
 			// On récupère le nom du fichier zip d'export
-			string CheminEpop = string.Empty;
+			string CheminEpop = LireEPOP();
 			string NomFicExp = string.Empty;
 			try
 			{
