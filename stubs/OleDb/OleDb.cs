@@ -105,7 +105,7 @@ namespace System.Data.OleDb
 		}
 	}
 
-	public class OleDbDataReader : IDisposable
+	public class OleDbDataReader
 	{
 		private readonly SqliteDataReader reader;
 		internal OleDbDataReader(SqliteDataReader reader) { this.reader = reader; }
@@ -113,7 +113,6 @@ namespace System.Data.OleDb
 		public object this[string name] { get { return reader[name]; } }
 		public bool Read() { return reader.Read(); }
 		public void Close() { reader.Close(); }
-		public void Dispose() { reader.Dispose(); }
 	}
 
 	[SqliteFunction(Name = "RIGHT$", Arguments = 2, FuncType = FunctionType.Scalar)]
@@ -128,7 +127,7 @@ namespace System.Data.OleDb
 		}
 	}
 
-	[SqliteFunction(Name = "MID$", Arguments = -1, FuncType = FunctionType.Scalar)]
+	[SqliteFunction(Name = "MID$", Arguments = 3, FuncType = FunctionType.Scalar)]
 	internal class JetMid : SqliteFunction
 	{
 		public override object Invoke(object[] args)
@@ -136,8 +135,7 @@ namespace System.Data.OleDb
 			if (args[0] == null || args[0] is DBNull) return DBNull.Value;
 			string s = Convert.ToString(args[0]);
 			int start = Math.Min(Convert.ToInt32(args[1]) - 1, s.Length);
-			int len = args.Length > 2 ? Math.Min(Convert.ToInt32(args[2]), s.Length - start) : s.Length - start;
-			return s.Substring(start, len);
+			return s.Substring(start, Math.Min(Convert.ToInt32(args[2]), s.Length - start));
 		}
 	}
 

@@ -47,7 +47,7 @@ namespace QUATEVIA.API.PP.UTILS.BD
 		/// <summary>
 		/// Charge un fichier texte dans la table, comme un import texte : la description est la
 		/// section du schema.ini du dossier du fichier qui porte le nom du fichier (format
-		/// FixedLength ou Delimited(x), colonnes ColN=NOM Type [Width n]). Les valeurs sont
+		/// FixedLength ou Delimited(x), colonnes ColN=NOM Integer|Text [Width n]). Les valeurs sont
 		/// débarrassées de leurs blancs, un champ vide donne NULL. En mode 1, la table est
 		/// remplacée par le contenu du fichier.
 		/// </summary>
@@ -59,7 +59,6 @@ namespace QUATEVIA.API.PP.UTILS.BD
 
 			// lecture de la section du fichier dans schema.ini
 			string sFormat = "FixedLength";
-			bool bEntete = false;
 			ArrayList aNoms = new ArrayList();
 			ArrayList aTypes = new ArrayList();
 			ArrayList aTailles = new ArrayList();
@@ -79,8 +78,6 @@ namespace QUATEVIA.API.PP.UTILS.BD
 				string sValeur = sLigne.Substring(iEgal + 1).Trim();
 				if (String.Compare(sCle, "Format", true) == 0)
 					sFormat = sValeur;
-				else if (String.Compare(sCle, "ColNameHeader", true) == 0)
-					bEntete = String.Compare(sValeur, "True", true) == 0;
 				else if (Regex.IsMatch(sCle, @"^Col\d+$", RegexOptions.IgnoreCase))
 				{
 					Match m = Regex.Match(sValeur, @"^(\S+)\s+(\S+)(?:\s+Width\s+(\d+))?", RegexOptions.IgnoreCase);
@@ -99,12 +96,9 @@ namespace QUATEVIA.API.PP.UTILS.BD
 			StringBuilder sbInsertion = new StringBuilder();
 			for (int i = 0; i < aNoms.Count; i++)
 			{
-				string sType = (string)aTypes[i];
 				sbCreation.Append(i == 0 ? "" : ",").Append(aNoms[i]).Append(' ');
-				if (EstEntier(sType))
+				if (EstEntier((string)aTypes[i]))
 					sbCreation.Append("INTEGER");
-				else if (sType == "DOUBLE" || sType == "FLOAT" || sType == "SINGLE" || sType == "CURRENCY")
-					sbCreation.Append("DOUBLE");
 				else
 					sbCreation.Append("TEXT(").Append(Math.Min((int)aTailles[i], 255)).Append(')');
 				sbInsertion.Append(i == 0 ? "?" : ",?");
@@ -116,9 +110,8 @@ namespace QUATEVIA.API.PP.UTILS.BD
 			doREQ_ACT("CREATE TABLE " + sTable + " (" + sbCreation + ")");
 
 			// chargement des lignes
-			char cDelim = sFormat.StartsWith("Delimited(", StringComparison.OrdinalIgnoreCase) ? sFormat[10]
-						: String.Compare(sFormat, "TabDelimited", true) == 0 ? '\t' : ',';
 			bool bFixe = String.Compare(sFormat, "FixedLength", true) == 0;
+			char cDelim = bFixe ? ' ' : sFormat[sFormat.IndexOf('(') + 1];
 			string sInsertion = "INSERT INTO " + sTable + " (" + String.Join(",", (string[])aNoms.ToArray(typeof(string))) + ") VALUES (" + sbInsertion + ")";
 			OleDbConnection cnx = new OleDbConnection(cnxstr);
 			StreamReader sr = new StreamReader(sFichier, Encoding.Default);
@@ -126,8 +119,6 @@ namespace QUATEVIA.API.PP.UTILS.BD
 			{
 				cnx.Open();
 				string sLigne;
-				if (bEntete)
-					sr.ReadLine();
 				while ((sLigne = sr.ReadLine()) != null)
 				{
 					if (sLigne.Length == 0)
@@ -173,7 +164,7 @@ namespace QUATEVIA.API.PP.UTILS.BD
 
 		private static bool EstEntier(string sType)
 		{
-			return sType == "INTEGER" || sType == "LONG" || sType == "SHORT" || sType == "BYTE";
+			return sType == "INTEGER" || sType == "LONG";
 		}
 	}
 }
