@@ -373,11 +373,11 @@ namespace GestionArchivePop
 						System.IO.Compression.ZipFileExtensions.ExtractToFile(oEntree, Path.Combine(sRepTemp, sNom));
 					}
 				}
-				foreach (string sNom in new string[] {"data", "desc"})
+				// chaque manifeste contient l'empreinte de son fichier
+				foreach (string[] aPaire in new string[][] {new string[] {"data.zip", "data.mnf"}, new string[] {"desc.xml", "desc.mnf"}})
 				{
-					string sFichier = Path.Combine(sRepTemp, sNom + (sNom == "data" ? ".zip" : ".xml"));
-					if (File.ReadAllText(Path.Combine(sRepTemp, sNom + ".mnf")) != OControlIntegrite.CalculHashFile(sFichier))
-						throw new System.Exception("Archive altérée : l'empreinte de " + Path.GetFileName(sFichier) + " ne correspond pas à " + sNom + ".mnf");
+					if (File.ReadAllText(Path.Combine(sRepTemp, aPaire[1])) != OControlIntegrite.CalculHashFile(Path.Combine(sRepTemp, aPaire[0])))
+						throw new System.Exception("Archive altérée : l'empreinte de " + aPaire[0] + " ne correspond pas à " + aPaire[1]);
 				}
 			}
 			finally
