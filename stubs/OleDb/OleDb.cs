@@ -5,7 +5,6 @@
 // connection string's Data Source names. It rewrites only the Jet SQL the program uses.
 using System;
 using System.Collections.Generic;
-using System.Text;
 using System.Text.RegularExpressions;
 using Mono.Data.Sqlite;
 
