@@ -19,6 +19,16 @@ namespace PIVOINE.Tests
 		private readonly frmPIVOINE fenetre;
 		private readonly Dialogues dialogues;
 
+		// the desktop's xdg-open, first on PATH: records each file handed to it in the test's folder
+		static FenetreTests()
+		{
+			string bin = Path.Combine(Path.GetTempPath(), "pivoine-tests", "bin");
+			Directory.CreateDirectory(bin);
+			File.WriteAllText(Path.Combine(bin, "xdg-open"), "#!/bin/sh\necho \"$1\" >> \"$XDG_CONFIG_HOME/ouverts.txt\"\n");
+			System.Diagnostics.Process.Start("chmod", "+x " + Path.Combine(bin, "xdg-open")).WaitForExit();
+			Environment.SetEnvironmentVariable("PATH", bin + ":" + Environment.GetEnvironmentVariable("PATH"));
+		}
+
 		public FenetreTests()
 		{
 			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", home);
@@ -45,6 +55,15 @@ namespace PIVOINE.Tests
 		private void Clic(string methode)
 		{
 			typeof(frmPIVOINE).GetMethod(methode, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(fenetre, new object[] { null, EventArgs.Empty });
+		}
+
+		/// <summary>The files handed to xdg-open, once it has had the time to record n of them.</summary>
+		private string[] Ouverts(int n)
+		{
+			string f = Path.Combine(home, "ouverts.txt");
+			for (int i = 0; i < 50 && (!File.Exists(f) || File.ReadAllLines(f).Length < n); i++)
+				System.Threading.Thread.Sleep(100);
+			return File.Exists(f) ? File.ReadAllLines(f) : new string[0];
 		}
 
 		private string Ini(string cle)
@@ -114,12 +133,14 @@ namespace PIVOINE.Tests
 			Champ<ComboBox>("cbTrimestre").SelectedIndex = 0;
 			Champ<ComboBox>("cbAnnee").SelectedIndex = 2;
 
-			Exception fin = Record.Exception(() => Clic("BtnTraiter_Click"));
+			Clic("BtnTraiter_Click");
 
-			// the reports are then handed to the desktop's viewer, which Mono here cannot start
-			Assert.IsType<System.ComponentModel.Win32Exception>(fin.InnerException);
 			Assert.Contains(dialogues.Messages, m => m.StartsWith("Vous n'avez pas indiqué de fichier HOSP-PMSI"));
 			Assert.DoesNotContain(dialogues.Messages, m => m.StartsWith("Problème"));
+			Assert.Equal("Traitement terminé", dialogues.Messages.Last());
+			// the reports of both file types are then opened with the desktop's program
+			Assert.Equal(new[] { "verif_RPS.log.txt", "rps.ctl.log.txt", "chainage.log.txt", "verif_RPS.ctl.txt", "verif_RPA.log.txt", "rpa.ctl.log.txt", "verif_RPA.ctl.txt" }
+				.Select(r => Path.Combine(trav, "log", r)).OrderBy(r => r), Ouverts(7).OrderBy(r => r));
 			string seeker = Donnees.EJ + ".2008.1";
 			Assert.Equal(new[] { seeker + ".rimp.zip" }, Directory.GetFiles(Path.Combine(trav, "export")).Select(Path.GetFileName));
 			using (ZipArchive archive = ZipFile.OpenRead(Path.Combine(trav, "export", seeker + ".rimp.zip")))
@@ -141,6 +162,20 @@ namespace PIVOINE.Tests
 				Assert.Contains(seeker + ".hosp_pmsi.autogen.txt", entree.Entries.Select(e => e.Name));
 			using (ZipArchive sortie = ZipFile.OpenRead(Directory.GetFiles(sauvegarde, "*.out.zip").Single()))
 				Assert.Contains(seeker + ".chainage.log.txt", sortie.Entries.Select(e => e.Name));
+		}
+
+		[Fact]
+		public void Visualiser_menu_and_manual_open_their_files_with_the_desktop_s_program()
+		{
+			File.WriteAllText(Path.Combine(trav, "log", "chainage.log.txt"), "");
+
+			Champ<MenuItem>("mniLogAno").PerformClick();
+			Champ<MenuItem>("mniLogAnoAnoh").PerformClick();
+			Champ<MenuItem>("mniManuel").PerformClick();
+
+			Assert.Equal(new[] { "Rapport non généré, ce fichier ne peut s'afficher" }, dialogues.Messages);
+			Assert.Equal(new[] { Path.Combine(trav, "doc", "pivoine.pdf"), Path.Combine(trav, "log", "chainage.log.txt") }, Ouverts(2).OrderBy(r => r));
+			Assert.True(fenetre.Visible);
 		}
 
 		[Fact]
