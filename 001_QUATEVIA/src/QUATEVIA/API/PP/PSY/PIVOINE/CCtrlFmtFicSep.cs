@@ -242,8 +242,8 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
 					this.CodeFmt=xmlSrc.GetAttribute("code");
 
 					// Each champ is read in a fixed order: taille, typectl, refctl, cadrage. A
-					// champ is kept only when all four appear in that order. Any other champ is
-					// dropped, although its size has already been added to TailleEnr.
+					// champ is kept, and its size added to TailleEnr, only when all four appear in
+					// that order. Any other champ is dropped.
 					while(!xmlSrc.EOF)
 					{
 						if (xmlSrc.MoveToContent() == XmlNodeType.Element && xmlSrc.Name == "champ")
@@ -256,10 +256,8 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
 							if (xmlSrc.MoveToContent()==XmlNodeType.Element && xmlSrc.Name == "taille") 
 							{
 								currentChamp.Taille=System.Convert.ToInt32(xmlSrc.ReadElementString());
-								// TailleEnr is the sum of the declared field sizes and is the only
-								// record length that gets accepted.
-								this.TailleEnr+=currentChamp.Taille;
-								xmlSrc.Read();
+								// ReadElementString leaves the reader on the node that follows, and
+								// MoveToContent below skips any whitespace before the next element.
 
 								if (xmlSrc.MoveToContent()==XmlNodeType.Element && xmlSrc.Name == "typectl") 
 								{
@@ -277,7 +275,6 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
 									}
 
 									currentChamp.TypeCtl=xmlSrc.ReadElementString();
-									xmlSrc.Read();
 									
 									if (xmlSrc.MoveToContent()==XmlNodeType.Element && xmlSrc.Name == "refctl") 
 									{
@@ -291,12 +288,14 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
 											currentChamp.TailleRefCtl=-1;
 										}
 										currentChamp.RefCtl=xmlSrc.ReadElementString();
-										xmlSrc.Read();
 
 										if (xmlSrc.MoveToContent()==XmlNodeType.Element && xmlSrc.Name == "cadrage") 
 										{
 											currentChamp.Cadrage=xmlSrc.ReadElementString();
 											aFmtFic.Add(currentChamp);
+											// TailleEnr is the sum of the sizes of the kept fields and
+											// is the only record length that gets accepted.
+											this.TailleEnr+=currentChamp.Taille;
 										}
 										else
 										{
@@ -575,7 +574,7 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
 							}
 							else
 							{
-								bRes=IsValDansRef(sValTstCate.Substring(0,fmt.TailleRefCtl).Trim(), fmt.RefCtl, fmt.TailleRefCtl);
+								bRes=IsValDansRef(sValTstCate.Substring(0,fmt.TailleRefCtl), fmt.RefCtl, fmt.TailleRefCtl);
 							}
 						}
 						else
@@ -700,9 +699,8 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
 		private bool IsValDansRef(string sValRech, string sFicRef)
 		{
 			bool bRes=false;
-			// sFicRef is opened as given. The caller in CtlChamp passes only fmt.RefCtl, while the
-			// existence check uses ReferenceDir joined to RefCtl.
-			StreamReader reader = new StreamReader(sFicRef, System.Text.Encoding.Default);
+			// sFicRef is the file's name in ReferenceDir, as CtlChamp checked its existence.
+			StreamReader reader = new StreamReader(this.ReferenceDir + @"\" + sFicRef, System.Text.Encoding.Default);
 			XmlTextReader xmlRef = new XmlTextReader(reader);
 			xmlRef.XmlResolver = null;
 			// The scan stops at the first code element whose trimmed text equals the value
@@ -740,7 +738,8 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
 			}
 			else
 			{
-				return IsValDansRef(sValRech.Substring(0, tailleCtl), sFicRef);
+				// The blanks inside the control size are dropped only now, after the size check.
+				return IsValDansRef(sValRech.Substring(0, tailleCtl).Trim(), sFicRef);
 			}
 		}
 

@@ -40,6 +40,7 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
 				br.Close();
 				br = null;
 			}
+			DejaInit = false;
 
 		}
 		#endregion
@@ -52,7 +53,7 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
 			alRacine = new ArrayList();
 			alNbSuffix = new ArrayList();
 			
-			fs = new FileStream(sTabin, FileMode.Open);
+			fs = new FileStream(sTabin, FileMode.Open, FileAccess.Read);
 			br = new BinaryReader(fs,Encoding.Default);
 
 			int j,iEPrec,iEIns;		
@@ -267,6 +268,7 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
 			}
 			catch (Exception ex)
 			{
+				FreeRes();
 				throw new Exception( ex.Message  , ex.InnerException);
 			}
 		}
