@@ -104,6 +104,17 @@ namespace PIVOINE.Tests
 		}
 
 		[Fact]
+		public void AnonymiserRPA_writes_empty_files_when_no_record_passes_the_format_check()
+		{
+			string rpa = Donnees.Ecrire(dir, "rpa.txt", Donnees.Rpa("IPP0003", "31022008", "F200"));
+
+			Ano(rpa).AnonymiserRPA();
+
+			Assert.Empty(Lire("wks/rpa.r3a"));
+			Assert.Empty(Lire("wks/rpa.ctla"));
+		}
+
+		[Fact]
 		public void Creer_ANO_links_stays_through_both_ano_hosp_layouts_and_falls_back_to_999922()
 		{
 			string rps = Donnees.Ecrire(dir, "rps.txt",

@@ -160,7 +160,8 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
 
         /// <summary>
         /// Checks one split part against the fixed-part description. Rows that pass are loaded into
-        /// RIM_FIX and errors into RIM_FIX_ERR. When no row passes, neither table is created here.
+        /// RIM_FIX and errors into RIM_FIX_ERR. When no row passes, both tables are still created
+        /// empty, RIM_FIX from the (empty) result file with the layout of the schema file.
         /// TypeRIM ("rpa" or "rps") picks the file names and the schema files in ReferenceDir.
         /// </summary>
         private void ControlRIM_Fix(string FicName, string TypeRIM)
@@ -215,6 +216,13 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
 						// and ERRCOD columns, so later reads of RIM_FIX_ERR find a table.
 						dbl.doREQ_ACT("CREATE TABLE RIM_FIX_ERR (NOBS INTEGER,ERRCOD INTEGER)");
 					}
+				}
+				else
+				{
+					File.Copy(this.ReferenceDir + "\\fix_" + TypeRIM + ".sch", this.OutputDir + "\\schema.ini", true);
+					dbl.ImporterFichier(myPPC.ResultFile, "RIM_FIX", 1);
+					File.Delete(this.OutputDir + "\\schema.ini");
+					dbl.doREQ_ACT("CREATE TABLE RIM_FIX_ERR (NOBS INTEGER,ERRCOD INTEGER)");
 				}
 
 				// The temporary files are removed whether or not any row passed. This includes the
