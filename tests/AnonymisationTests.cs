@@ -120,12 +120,14 @@ namespace PIVOINE.Tests
 			string rps = Donnees.Ecrire(dir, "rps.txt",
 				Donnees.Rps("IPP0001", "S1", "10012008", "", "10012008", "31012008", "F200"),
 				Donnees.Rps("IPP0002", "S2", "05022008", "", "05022008", "29022008", "F322"),
-				Donnees.Rps("IPP0003", "S3", "07032008", "", "07032008", "31032008", "F209"));
+				Donnees.Rps("IPP0003", "S3", "07032008", "", "07032008", "31032008", "F209"),
+				Donnees.Rps("IPP0004", "S4", "10012026", "", "10012026", "31012026", "F200"));
 			Ano(rps).AnonymiserRPS();
 			string faux = Donnees.AnoHosp102("ANO3ANO3ANO3ANO3A", "ADM3");
-			string hp = Donnees.Ecrire(dir, "hp.txt", "ADM1".PadRight(20) + "S1", "ADM2".PadRight(20) + "S2", "ADM3".PadRight(20) + "S3");
+			string hp = Donnees.Ecrire(dir, "hp.txt", "ADM1".PadRight(20) + "S1", "ADM2".PadRight(20) + "S2", "ADM3".PadRight(20) + "S3", "ADM4".PadRight(20) + "S4");
 			string ah = Donnees.Ecrire(dir, "ah.txt",
 				Donnees.AnoHosp102("ANO1ANO1ANO1ANO1A", "ADM1"),
+				Donnees.AnoHosp102("ANO1ANO1ANO1ANO1A", "ADM4"),
 				Donnees.AnoHosp133("ANO2ANO2ANO2ANO2A", "ADM2"),
 				"0000" + faux.Substring(4));
 
@@ -144,13 +146,15 @@ namespace PIVOINE.Tests
 			chainage.Creer_ANO();
 
 			string[] ano = Lire("wks/chainage.ano.txt");
-			Assert.Equal(3, ano.Length);
+			Assert.Equal(4, ano.Length);
 			string debut = Donnees.EJ + Donnees.GEO;
 			Assert.StartsWith(debut + "012008" + "000000" + "0" + "ANO1ANO1ANO1ANO1A", ano[0]);
 			Assert.StartsWith(debut + "022008" + "000000" + "0" + "ANO2ANO2ANO2ANO2A", ano[1]);
 			Assert.StartsWith(debut + "032008" + "999922" + "0" + "XXXXXXXXXXXXXXXXX", ano[2]);
 			Assert.EndsWith("000001" + "1".PadRight(53, '0'), ano[0]);
 			Assert.EndsWith("000003", ano[2]);
+			// S4 enters 10781 days after ANO1's pseudo-date (05/07/1996): the key keeps four digits
+			Assert.StartsWith(debut + "012026" + "000000" + "0" + "ANO1ANO1ANO1ANO1A" + "0781" + "000004", ano[3]);
 			Assert.Equal(new[] { "0000" + faux.Substring(4) }, Lire("wks/anohosp.ko.txt"));
 		}
 	}

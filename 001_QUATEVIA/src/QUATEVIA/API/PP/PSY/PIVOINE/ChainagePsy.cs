@@ -451,9 +451,9 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
 				int annee = 1990 + cumulIPP % 11;
 				DateTime dif = DateTime.Parse(jour.ToString().PadLeft(2,'0') + "/" + mois.ToString().PadLeft(2,'0') + "/" + annee.ToString().PadLeft(4,'0'));
 				TimeSpan ts = dref.Subtract(dif);
-				// The absolute number of days is padded to at least 4 digits. Values above 9999
-				// produce more characters, and CalcIDSejCR then cuts the result to its first 5.
-				r = ts.Duration().TotalDays.ToString().PadLeft(4,'0') + "0";
+				// The absolute number of days keeps its last 4 digits, padded to 4, so that the
+				// status digit stays in fifth place for stays 10000 days or more after the pseudo-date.
+				r = (ts.Duration().TotalDays % 10000).ToString().PadLeft(4,'0') + "0";
 			}
 			catch
 			{
