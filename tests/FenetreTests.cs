@@ -165,6 +165,33 @@ namespace PIVOINE.Tests
 		}
 
 		[Fact]
+		public void A_run_whose_backup_fails_is_refused_by_both_export_buttons()
+		{
+			// RPS and RPA files of the same name: the second copy into the backup's "in" folder fails
+			string dir = Donnees.DossierTravail();
+			Directory.CreateDirectory(Path.Combine(dir, "rps"));
+			Directory.CreateDirectory(Path.Combine(dir, "rpa"));
+			dialogues.FichiersAChoisir.Enqueue(Donnees.Ecrire(dir, "rps/psy.txt", Donnees.Rps("IPP0001", "S1", "10012008", "", "10012008", "31012008", "F200")));
+			dialogues.FichiersAChoisir.Enqueue(Donnees.Ecrire(dir, "rpa/psy.txt", Donnees.Rpa("IPP0001", "15012008", "F200")));
+			dialogues.FichiersAChoisir.Enqueue(Donnees.Ecrire(dir, "ah.txt", Donnees.AnoHosp102("ANO1ANO1ANO1ANO1A", "S1")));
+			Clic("btnRPS_Click");
+			Clic("btnFicRPA_Click");
+			Clic("btnANOHOSP_Click");
+			Champ<ComboBox>("cbTrimestre").SelectedIndex = 0;
+			Champ<ComboBox>("cbAnnee").SelectedIndex = 2;
+			Champ<FolderBrowserDialog>("folderbrowserdialog1").SelectedPath = dir;
+
+			Clic("BtnTraiter_Click");
+			Clic("btnExporter_Click");
+			Clic("btnAjePOP_Click");
+
+			Assert.Contains(dialogues.Messages, m => m.StartsWith("Problème lors du traitement" + Environment.NewLine + "Sauvegarde"));
+			Assert.Contains("Traitement erroné", dialogues.Messages);
+			Assert.Contains("Voux ne pouvez faire d'export, il n'a pas été effectué de traitement valide", dialogues.Messages);
+			Assert.Contains("Vous ne pouvez faire d'export, il n'a pas été fait de traitement valide avec ces paramètres.", dialogues.Messages);
+		}
+
+		[Fact]
 		public void Visualiser_menu_and_manual_open_their_files_with_the_desktop_s_program()
 		{
 			File.WriteAllText(Path.Combine(trav, "log", "chainage.log.txt"), "");

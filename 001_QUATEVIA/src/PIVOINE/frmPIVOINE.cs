@@ -1088,6 +1088,7 @@ namespace PIVOINE
 					e4.Message, "Information",
 					MessageBoxButtons.OK, MessageBoxIcon.Information);
 				sMsgResu = "Traitement erroné";
+				bTt_Valid = false;
 			}
 			finally
 			{
