@@ -1227,12 +1227,11 @@ namespace PIVOINE
 				// The archive ID is computed over the exported files in the order given by
 				// sTabFic, so changing that order changes the ID.
 				OArchive.ArchiveID = UtilPOP.ControlIntegrite.CalculVersion(sTabFicPaquet);
-				// The archive is built, then checked, then reset. razArchive clears OArchive so
-				// that the files added in this run do not carry over into the next run, which
-				// reuses the same object.
+				// The archive is built, then checked, and reset in finally, even when this fails:
+				// razArchive clears OArchive so that the files added in this run do not carry over
+				// into the next run, which reuses the same object.
 				OArchive.construitArchive();
 				OArchive.verifieArchive(sZipFileArchive);
-				OArchive.razArchive();
 			}
 			catch(Exception e)
 			{
@@ -1240,6 +1239,7 @@ namespace PIVOINE
 			}
 			finally
 			{
+				OArchive.razArchive();
 				sStrSeeker = null;
 				sPathIn	= null;
 				sPathOut = null;
@@ -1508,6 +1508,7 @@ namespace PIVOINE
 				string pathFicIn = FileName;
 				System.IO.StreamReader FichierE = new System.IO.StreamReader(pathFicIn, System.Text.Encoding.Default);
 				string sLigne = FichierE.ReadLine();
+				FichierE.Close();
 				string sFinessGeo, sFinessEJ, sFiness = string.Empty;
 				sFinessGeo = string.Empty;
 				sFinessEJ = string.Empty;
@@ -1518,7 +1519,6 @@ namespace PIVOINE
 					sFiness  = sFinessEJ;
 				else
 					sFiness = sFinessGeo;
-				FichierE.Close();
 				// Accepts two digits, or 2A or 2B, followed by seven digits, nine characters in
 				// all. All three values are written to the ini file only after this check passes.
 				Regex reg = new Regex(@"^(\d{2}|[2][AB])\d{7}$");

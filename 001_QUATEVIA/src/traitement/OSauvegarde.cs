@@ -49,7 +49,8 @@ namespace traitement
 			char[] sep = new char[2];
 			sep[0] = '/';
 			sep[1] = ':';
-			string sdat = now.Date.ToString("d");
+			// day/month/year with slashes, whatever the machine's culture
+			string sdat = now.Date.ToString("dd'/'MM'/'yyyy");
 			string[] sdatsp = sdat.Split(sep);
 			string sdatann = sdatsp[0].PadLeft(2 , '0') + sdatsp[1].PadLeft(2 , '0') + sdatsp[2].PadLeft(4 , '0');
 

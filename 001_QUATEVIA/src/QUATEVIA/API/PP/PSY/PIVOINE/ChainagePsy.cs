@@ -106,6 +106,8 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
                 return MagicSign.MagicSign_8(buf.Substring(16)) == buf.Substring(8, 8);
             }else {
                 //Test pour fichier ANO_HOSP ancien format
+                // A line too short to hold the CRC is an error line, like any other bad line.
+                if (buf.Length < 4) return false;
                 StringBuilder buf2 = new StringBuilder("00000");
                 // The first four characters hold the CRC, so they are excluded from the checked
                 // zone; the length of 41 passed below limits how much of it is used.
@@ -625,6 +627,8 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
 					// Doubles single quotes so that a stay number cannot break the SQL literal.
 					bd.doREQ_ACT("DELETE FROM HOSP_PMSI WHERE NOSEJ = '" + dr1["NOSEJ"].ToString().Replace("'", "''") + "'");
 				}
+				dr1.Close();
+				cmd1.Dispose();
 				if (nbenr==0)
 				{
 					Log.WriteLine("     => Aucune erreur à signaler");

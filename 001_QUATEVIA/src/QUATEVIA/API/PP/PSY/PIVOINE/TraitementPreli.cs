@@ -328,9 +328,10 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
             catch (Exception e)
             {
                 // Reflection errors, such as an unknown method name or a wrong signature, are
-                // rewrapped here. Only the message is kept, so the original stack trace is lost.
+                // rewrapped here. A check that throws reaches here wrapped by InvokeMember, so the
+                // message reported is that of its own exception.
                 throw new PIVOINEException("ProcessControl" + Environment.NewLine +
-                                e.Message);
+                                (e.InnerException ?? e).Message, e);
             }
         }
 
@@ -362,7 +363,7 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
             catch (Exception e)
             {
                 throw new PIVOINEException("ProcessControl" + Environment.NewLine +
-                                e.Message);
+                                (e.InnerException ?? e).Message, e);
             }
         }
 
