@@ -49,7 +49,7 @@ namespace PIVOINE
 		private System.Windows.Forms.Button btnANOHOSP;
 		private System.Windows.Forms.TextBox edtFicANOHOSP;
 		private System.Windows.Forms.Button btnEffHP;
-		private System.Windows.Forms.Button btbHP;
+		private System.Windows.Forms.Button btnHP;
 		private System.Windows.Forms.TextBox edtHP;
 		private System.Windows.Forms.GroupBox groupBox4;
 		private System.Windows.Forms.GroupBox groupBox5;
@@ -73,7 +73,7 @@ namespace PIVOINE
 		private System.Windows.Forms.MenuItem mniLogFmtRPSerr;
 		private System.Windows.Forms.MenuItem menuItem4;
 		private System.Windows.Forms.MenuItem menuItem8;
-		private System.Windows.Forms.MenuItem minLogCtrlRPA;
+		private System.Windows.Forms.MenuItem mniLogCtrlRPA;
 		private System.Windows.Forms.MenuItem mniLogCtrlRPAerr;
 		private System.Windows.Forms.MenuItem menuItem11;
 		private System.Windows.Forms.MenuItem mniLogFmtRPA;
@@ -149,7 +149,7 @@ namespace PIVOINE
 			this.edtFicRPA = new System.Windows.Forms.TextBox();
 			this.groupBox3 = new System.Windows.Forms.GroupBox();
 			this.btnEffHP = new System.Windows.Forms.Button();
-			this.btbHP = new System.Windows.Forms.Button();
+			this.btnHP = new System.Windows.Forms.Button();
 			this.label3 = new System.Windows.Forms.Label();
 			this.edtHP = new System.Windows.Forms.TextBox();
 			this.btnEffANOHOSP = new System.Windows.Forms.Button();
@@ -179,7 +179,7 @@ namespace PIVOINE
 			this.mniLogCTLS = new System.Windows.Forms.MenuItem();
 			this.menuItem4 = new System.Windows.Forms.MenuItem();
 			this.menuItem8 = new System.Windows.Forms.MenuItem();
-			this.minLogCtrlRPA = new System.Windows.Forms.MenuItem();
+			this.mniLogCtrlRPA = new System.Windows.Forms.MenuItem();
 			this.mniLogCtrlRPAerr = new System.Windows.Forms.MenuItem();
 			this.menuItem11 = new System.Windows.Forms.MenuItem();
 			this.mniLogFmtRPA = new System.Windows.Forms.MenuItem();
@@ -353,7 +353,7 @@ namespace PIVOINE
 			// groupBox3
 			// 
 			this.groupBox3.Controls.Add(this.btnEffHP);
-			this.groupBox3.Controls.Add(this.btbHP);
+			this.groupBox3.Controls.Add(this.btnHP);
 			this.groupBox3.Controls.Add(this.label3);
 			this.groupBox3.Controls.Add(this.edtHP);
 			this.groupBox3.Controls.Add(this.btnEffANOHOSP);
@@ -380,15 +380,15 @@ namespace PIVOINE
 			this.btnEffHP.TabStop = false;
 			this.btnEffHP.Click += new System.EventHandler(this.btnEffHP_Click);
 			// 
-			// btbHP
+			// btnHP
 			// 
-			this.btbHP.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
-			this.btbHP.Image = ((System.Drawing.Image)(resources.GetObject("btbHP.Image")));
-			this.btbHP.Location = new System.Drawing.Point(488, 80);
-			this.btbHP.Name = "btbHP";
-			this.btbHP.Size = new System.Drawing.Size(26, 26);
-			this.btbHP.TabIndex = 3;
-			this.btbHP.Click += new System.EventHandler(this.btbHP_Click);
+			this.btnHP.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
+			this.btnHP.Image = ((System.Drawing.Image)(resources.GetObject("btnHP.Image")));
+			this.btnHP.Location = new System.Drawing.Point(488, 80);
+			this.btnHP.Name = "btnHP";
+			this.btnHP.Size = new System.Drawing.Size(26, 26);
+			this.btnHP.TabIndex = 3;
+			this.btnHP.Click += new System.EventHandler(this.btnHP_Click);
 			// 
 			// label3
 			// 
@@ -651,15 +651,15 @@ namespace PIVOINE
 			// 
 			this.menuItem8.Index = 6;
 			this.menuItem8.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
-																					  this.minLogCtrlRPA,
+																					  this.mniLogCtrlRPA,
 																					  this.mniLogCtrlRPAerr});
 			this.menuItem8.Text = "Contrôle préliminaire des RPA";
 			// 
-			// minLogCtrlRPA
+			// mniLogCtrlRPA
 			// 
-			this.minLogCtrlRPA.Index = 0;
-			this.minLogCtrlRPA.Text = "Rapport";
-			this.minLogCtrlRPA.Click += new System.EventHandler(this.minLogCtrlRPA_Click);
+			this.mniLogCtrlRPA.Index = 0;
+			this.mniLogCtrlRPA.Text = "Rapport";
+			this.mniLogCtrlRPA.Click += new System.EventHandler(this.mniLogCtrlRPA_Click);
 			// 
 			// mniLogCtrlRPAerr
 			// 
@@ -832,21 +832,21 @@ namespace PIVOINE
 			{
 				int iNoTrimestre;
 				CalcNoTrimestre(out iNoTrimestre);
-				AnoPsy OAnaPsy = new AnoPsy();
-				OAnaPsy.Trimestre		= iNoTrimestre.ToString();
-				OAnaPsy.Annee			= ((string)cbAnnee.Items[cbAnnee.SelectedIndex]);
-				OAnaPsy.FINESS_EJ		= LireFINESS_EJ();
-				OAnaPsy.FINESS_GEO		= LireFINESS_GEO();
-				OAnaPsy.ConnectionString = "Provider = Microsoft.Jet.OLEDB.4.0;Data Source="+RepTrav+"\\bd\\pivoine.mdb";
-				OAnaPsy.FileToProcess	= ficRPS;
-				OAnaPsy.LogFile			= RepTrav+"\\log\\verif_RPS.log.txt";
-				OAnaPsy.LogFileCTL		= RepTrav+"\\log\\verif_RPS.ctl.txt";
+				AnoPsy OAnoPsy = new AnoPsy();
+				OAnoPsy.Trimestre		= iNoTrimestre.ToString();
+				OAnoPsy.Annee			= ((string)cbAnnee.Items[cbAnnee.SelectedIndex]);
+				OAnoPsy.FINESS_EJ		= LireFINESS_EJ();
+				OAnoPsy.FINESS_GEO		= LireFINESS_GEO();
+				OAnoPsy.ConnectionString = "Provider = Microsoft.Jet.OLEDB.4.0;Data Source="+RepTrav+"\\bd\\pivoine.mdb";
+				OAnoPsy.FileToProcess	= ficRPS;
+				OAnoPsy.LogFile			= RepTrav+"\\log\\verif_RPS.log.txt";
+				OAnoPsy.LogFileCTL		= RepTrav+"\\log\\verif_RPS.ctl.txt";
 				// The old report is deleted first so that a run that writes no report does not
 				// show the previous run's file.
-				System.IO.File.Delete(OAnaPsy.LogFile);
-				OAnaPsy.OutputDir		= RepTrav+"\\wks";
-				OAnaPsy.ReferenceDir    = RepTrav+"\\ref";
-				OAnaPsy.AnonymiserRPS();
+				System.IO.File.Delete(OAnoPsy.LogFile);
+				OAnoPsy.OutputDir		= RepTrav+"\\wks";
+				OAnoPsy.ReferenceDir    = RepTrav+"\\ref";
+				OAnoPsy.AnonymiserRPS();
 			}
 			catch(Exception e2)
 			{
@@ -859,20 +859,20 @@ namespace PIVOINE
 			{
 				int iNoTrimestre;
 				CalcNoTrimestre(out iNoTrimestre);
-				AnoPsy OAnaPsy = new AnoPsy();
-				OAnaPsy.Trimestre		= iNoTrimestre.ToString();
-				OAnaPsy.Annee			= ((string)cbAnnee.Items[cbAnnee.SelectedIndex]);
-				OAnaPsy.FINESS_EJ		= LireFINESS_EJ();
-				OAnaPsy.FINESS_GEO		= LireFINESS_GEO();
-				OAnaPsy.ConnectionString = "Provider = Microsoft.Jet.OLEDB.4.0;Data Source="+RepTrav+"\\bd\\pivoine.mdb";
-				OAnaPsy.FileToProcess	= ficRPA;
-				OAnaPsy.LogFile			= RepTrav+"\\log\\verif_RPA.log.txt";
-				OAnaPsy.LogFileCTLA		= RepTrav+"\\log\\verif_RPA.ctl.txt";
+				AnoPsy OAnoPsy = new AnoPsy();
+				OAnoPsy.Trimestre		= iNoTrimestre.ToString();
+				OAnoPsy.Annee			= ((string)cbAnnee.Items[cbAnnee.SelectedIndex]);
+				OAnoPsy.FINESS_EJ		= LireFINESS_EJ();
+				OAnoPsy.FINESS_GEO		= LireFINESS_GEO();
+				OAnoPsy.ConnectionString = "Provider = Microsoft.Jet.OLEDB.4.0;Data Source="+RepTrav+"\\bd\\pivoine.mdb";
+				OAnoPsy.FileToProcess	= ficRPA;
+				OAnoPsy.LogFile			= RepTrav+"\\log\\verif_RPA.log.txt";
+				OAnoPsy.LogFileCTLA		= RepTrav+"\\log\\verif_RPA.ctl.txt";
 				// The old report is deleted first, for the same reason as in Anonymiser_RPS.
-				System.IO.File.Delete(OAnaPsy.LogFile);
-				OAnaPsy.OutputDir		= RepTrav+"\\wks";
-				OAnaPsy.ReferenceDir    = RepTrav+"\\ref";
-				OAnaPsy.AnonymiserRPA();
+				System.IO.File.Delete(OAnoPsy.LogFile);
+				OAnoPsy.OutputDir		= RepTrav+"\\wks";
+				OAnoPsy.ReferenceDir    = RepTrav+"\\ref";
+				OAnoPsy.AnonymiserRPA();
 			}
 			catch(Exception e2)
 			{
@@ -1117,7 +1117,7 @@ namespace PIVOINE
 					//ouvre les fichiers des erreurs format des RPA
 					this.mniLogFmtRPA.PerformClick();
 					//Ouvre le fichier du contrôle préliminaire des RPA
-					this.minLogCtrlRPA.PerformClick();
+					this.mniLogCtrlRPA.PerformClick();
 					//Ouvre le fichier des contrôles par actes des RPA
 					this.mniLogCTLA.PerformClick();
 				}
@@ -1604,7 +1604,7 @@ namespace PIVOINE
 			edtFicANOHOSP.Clear();
 		}
 
-		private void btbHP_Click(object sender, System.EventArgs e)
+		private void btnHP_Click(object sender, System.EventArgs e)
 		{
 			if(this.openFileDialog1.ShowDialog()==System.Windows.Forms.DialogResult.OK)
 			{
@@ -2104,7 +2104,7 @@ namespace PIVOINE
 			}
 		}
 
-		private void minLogCtrlRPA_Click(object sender, System.EventArgs e)
+		private void mniLogCtrlRPA_Click(object sender, System.EventArgs e)
 		{
 			VisuLog("rpa.ctl.log.txt");
 		}

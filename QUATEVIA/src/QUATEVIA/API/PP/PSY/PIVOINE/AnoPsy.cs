@@ -196,8 +196,8 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
         {
             try
             {
-                OleDbConnection dbonx = new OleDbConnection(CnxStr);
-                string fic = dbonx.DataSource;
+                OleDbConnection dbcnx = new OleDbConnection(CnxStr);
+                string fic = dbcnx.DataSource;
                 object jeObj;
                 jeObj = Activator.CreateInstance(Type.GetTypeFromProgID("JRO.JetEngine"));
                 System.CodeDom.Compiler.TempFileCollection col = new System.CodeDom.Compiler.TempFileCollection();
@@ -211,8 +211,8 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
                 System.Runtime.InteropServices.Marshal.ReleaseComObject(jeObj);
                 jeObj = null;
                 col.Delete();
-                dbonx.Close();
-                dbonx.Dispose();
+                dbcnx.Close();
+                dbcnx.Dispose();
             }
             catch(Exception ee)
             {
@@ -421,7 +421,7 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
                 // before the record functions run for a row.
                 noSejour = noSequence = 0;
                 string tmpNoSejour = string.Empty;
-                Type tsql = this.GetType();
+                Type myType = this.GetType();
                 int jj = 0;
                 while (rd.Read())
                 {
@@ -459,7 +459,7 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
                     // reader, because InvokeMember is called without non-public binding flags.
                     foreach (string f in RPSA_AnonymiserFunction)
                     {
-                        sb.Append(Convert.ToString(tsql.InvokeMember(f, System.Reflection.BindingFlags.InvokeMethod, null, this, new object[] { rd })));
+                        sb.Append(Convert.ToString(myType.InvokeMember(f, System.Reflection.BindingFlags.InvokeMethod, null, this, new object[] { rd })));
                     }
                     sw.WriteLine(sb.ToString());
                     sb.Remove(0, sb.Length);
@@ -728,14 +728,14 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
                 // number. The control file uses the same 8-digit key.
                 OleDbCommand sql = new OleDbCommand("SELECT * FROM RIM_FIX ORDER BY NOBS", macnx);
                 OleDbDataReader rd = sql.ExecuteReader();
-                Type tsql = this.GetType();
+                Type myType = this.GetType();
                 while (rd.Read())
                 {
                     // The order of R3A_AnonymiserFunction is the column order of the fixed-width
                     // R3A line. These methods must be public for InvokeMember to find them.
                     foreach (string f in R3A_AnonymiserFunction)
                     {
-                        sb.Append(Convert.ToString(tsql.InvokeMember(f, System.Reflection.BindingFlags.InvokeMethod, null, this, new object[] { rd })));
+                        sb.Append(Convert.ToString(myType.InvokeMember(f, System.Reflection.BindingFlags.InvokeMethod, null, this, new object[] { rd })));
                     }
                     sw.WriteLine(sb.ToString());
                     sb.Remove(0, sb.Length);
