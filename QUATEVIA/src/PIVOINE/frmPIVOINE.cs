@@ -1033,7 +1033,6 @@ namespace PIVOINE
 			// Both timings are in whole seconds since Environment.TickCount is divided by 1000.
 			// Further down, iTp is turned into whole minutes, so a 90-second run gives 1.
 			Moteur.TempsCalcule = Environment.TickCount/1000;
-			string sPathExe = Application.StartupPath+"\\";
 			iTp = Environment.TickCount/1000;
 			// ************************
 			// Traitement des RPS
@@ -1308,23 +1307,21 @@ namespace PIVOINE
 
 		private void GestLogGen()
 		{
-			string sRepTrav = this.RepTrav;
-			string sStrSeeker = ReturnParams();
-			if(System.IO.File.Exists(sRepTrav+"\\wks\\anohosp.ko.txt"))
+			if(System.IO.File.Exists(RepTrav+"\\wks\\anohosp.ko.txt"))
 			{
-				System.IO.File.Move(sRepTrav+"\\wks\\anohosp.ko.txt", sRepTrav+"\\log\\anohosp.ko.txt");
+				System.IO.File.Move(RepTrav+"\\wks\\anohosp.ko.txt", RepTrav+"\\log\\anohosp.ko.txt");
 			}
-			if(System.IO.File.Exists(sRepTrav+"\\wks\\hosp_pmsi.ko.txt"))
+			if(System.IO.File.Exists(RepTrav+"\\wks\\hosp_pmsi.ko.txt"))
 			{
-				System.IO.File.Move(sRepTrav+"\\wks\\hosp_pmsi.ko.txt", sRepTrav+"\\log\\hosp_pmsi.ko.txt");
+				System.IO.File.Move(RepTrav+"\\wks\\hosp_pmsi.ko.txt", RepTrav+"\\log\\hosp_pmsi.ko.txt");
 			}
-			if(System.IO.File.Exists(sRepTrav+"\\wks\\decoup.rpa.log.txt"))
+			if(System.IO.File.Exists(RepTrav+"\\wks\\decoup.rpa.log.txt"))
 			{
-				System.IO.File.Move(sRepTrav+"\\wks\\decoup.rpa.log.txt", sRepTrav+"\\log\\decoup.rpa.log.txt");
+				System.IO.File.Move(RepTrav+"\\wks\\decoup.rpa.log.txt", RepTrav+"\\log\\decoup.rpa.log.txt");
 			}
-			if(System.IO.File.Exists(sRepTrav+"\\wks\\decoup.rps.log.txt"))
+			if(System.IO.File.Exists(RepTrav+"\\wks\\decoup.rps.log.txt"))
 			{
-				System.IO.File.Move(sRepTrav+"\\wks\\decoup.rps.log.txt", sRepTrav+"\\log\\decoup.rps.log.txt");
+				System.IO.File.Move(RepTrav+"\\wks\\decoup.rps.log.txt", RepTrav+"\\log\\decoup.rps.log.txt");
 			}
 		}
 
@@ -1505,16 +1502,12 @@ namespace PIVOINE
 			// On lit le premier ENR du fichier pour lire les FINESS
 			try				
 			{
-				string pathFicIn = FileName;
-				System.IO.StreamReader FichierE = new System.IO.StreamReader(pathFicIn, System.Text.Encoding.Default);
+				System.IO.StreamReader FichierE = new System.IO.StreamReader(FileName, System.Text.Encoding.Default);
 				string sLigne = FichierE.ReadLine();
 				FichierE.Close();
-				string sFinessGeo, sFinessEJ, sFiness = string.Empty;
-				sFinessGeo = string.Empty;
-				sFinessEJ = string.Empty;
-				sFiness = string.Empty;
-				sFinessEJ = sLigne.Substring(0,9);
-				sFinessGeo = sLigne.Substring(9,9);
+				string sFiness;
+				string sFinessEJ = sLigne.Substring(0,9);
+				string sFinessGeo = sLigne.Substring(9,9);
 				if (this.stateDGF.Checked)
 					sFiness  = sFinessEJ;
 				else
@@ -1804,9 +1797,7 @@ namespace PIVOINE
 		{
 			try
 			{
-				int remTri;
-				Math.DivRem(this.cbTrimestre.SelectedIndex+1,5,out remTri);
-				noTrimestre = remTri;
+				Math.DivRem(this.cbTrimestre.SelectedIndex+1,5,out noTrimestre);
 			}
 			catch
 			{

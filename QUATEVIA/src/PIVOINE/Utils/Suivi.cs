@@ -24,7 +24,7 @@ namespace PIVOINE.Utils
 			try
 			{
 				sw = new StreamWriter  ( Demarrage + "suivi.txt" ,  true  , Encoding.Default );
-				int totalMin = (int)((System.Environment.TickCount/1000-Moteur.TempsCalcule)/60);
+				int totalMin = (System.Environment.TickCount/1000-Moteur.TempsCalcule)/60;
 				Moteur.TempsCalcule = System.Environment.TickCount/1000;
 				string lng = "Titre : " +titre+ " - Phase : " +etape+ " - Durée : " +totalMin ;
 				sw.WriteLine( lng );

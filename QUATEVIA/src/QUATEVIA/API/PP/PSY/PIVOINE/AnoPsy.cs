@@ -223,7 +223,7 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
         private string calcidsej(string IPP, string DateRef)
         {
             string sr;
-            DateTime dt, dt2;
+            DateTime dt;
             int ii, jj, tt, ff, aa;
             DateTime dt3;
             TimeSpan ws;
@@ -422,10 +422,8 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
                 noSejour = noSequence = 0;
                 string tmpNoSejour = string.Empty;
                 Type myType = this.GetType();
-                int jj = 0;
                 while (rd.Read())
                 {
-                    jj++;
                     #region Gestion des N° de séjour et N° de séquence
                     // Rows sharing NOSEJ are adjacent thanks to the ORDER BY. The stay counter
                     // rises on each change and the sequence counter restarts at 1.
@@ -947,7 +945,6 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
 
         public string Rec_RPSA_AVQ(OleDbDataReader rd)
         {
-            string i = string.Empty;
             StringBuilder sb = new StringBuilder();
             sb.EnsureCapacity(10);
             try
@@ -958,8 +955,7 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
                 sb.Append(rd["AVQCONTI"].ToString().PadLeft(1));
                 sb.Append(rd["AVQCOMPORT"].ToString().PadLeft(1));
                 sb.Append(rd["AVQRELA"].ToString().PadLeft(1));
-                i = sb.ToString();
-                return i;
+                return sb.ToString();
             }
             catch (Exception ee)
             {
@@ -1167,7 +1163,6 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
 
         public string Rec_RPSA_InfoMvt(OleDbDataReader rd)
         {
-            string i = string.Empty;
             StringBuilder sb = new StringBuilder();
             sb.EnsureCapacity(15);
             try
@@ -1179,8 +1174,7 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
                 sb.Append(rd["NOSECTEUR"].ToString().PadLeft(5));
                 sb.Append(rd["MODLEGSEJ"].ToString().PadLeft(1));
                 sb.Append(rd["INDSORESSAI"].ToString().PadLeft(1));
-                i = sb.ToString();
-                return i;
+                return sb.ToString();
             }
             catch(Exception ee)
             {
@@ -1234,11 +1228,9 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
 
         public string Rec_RIM_Sexe(OleDbDataReader rd)
         {
-            string i = string.Empty;
             try
             {
-                i = rd["SEXE"].ToString().PadLeft(1);
-                return i;
+                return rd["SEXE"].ToString().PadLeft(1);
             }
             catch (Exception ee)
             {
@@ -1326,7 +1318,6 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
 
         public string Rec_RIM_IPP_Crypto(OleDbDataReader rd)
         {
-            string i = string.Empty;
             QUATEVIA.API.PP.UTILS.CryptIPP ci = new QUATEVIA.API.PP.UTILS.CryptIPP();
             try
             {
@@ -1342,7 +1333,6 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
 
         public string Rec_RPSA_entete_RPSA(OleDbDataReader rd)
         {
-            string i = string.Empty;
             StringBuilder sb = new StringBuilder();
             sb.EnsureCapacity(30);
             try
@@ -1352,8 +1342,7 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
                 sb.Append("P25");
                 sb.Append(rd["NOFORMAT"].ToString().PadLeft(3));
                 sb.Append(rd["FINESSGEO"].ToString().PadLeft(9));
-                i = sb.ToString();
-                return i;
+                return sb.ToString();
             }
             catch (Exception ee)
             {
@@ -1379,7 +1368,6 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
 
         public string Rec_R3A_AutInfo(OleDbDataReader rd)
         {
-            string i = string.Empty;
             StringBuilder sb = new StringBuilder();
             sb.EnsureCapacity(12);
             try
@@ -1389,8 +1377,7 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
                 sb.Append(rd["CATPROFINT"].ToString().PadLeft(1));
                 sb.Append(rd["NBINTERV"].ToString().PadLeft(1));
                 sb.Append(rd["INACTIVLIB"].ToString().PadLeft(1));
-                i = sb.ToString();
-                return i;
+                return sb.ToString();
             }
             catch (Exception ee)
             {
@@ -1514,7 +1501,6 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
 
         public string Rec_R3A_entete_R3A(OleDbDataReader rd)
         {
-            string i = string.Empty;
             StringBuilder sb = new StringBuilder();
             sb.EnsureCapacity(30);
             try
@@ -1523,8 +1509,7 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
                 sb.Append("P26");
                 sb.Append(rd["NOFORMAT"].ToString().PadLeft(3));
                 sb.Append(rd["FINESSGEO"].ToString().PadLeft(9));
-                i = sb.ToString();
-                return i;
+                return sb.ToString();
             }
             catch (Exception ee)
             {
