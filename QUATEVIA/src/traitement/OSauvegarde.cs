@@ -54,9 +54,9 @@ namespace traitement
 			string[] sdatsp = sdat.Split(sep);
 			string sdatann = sdatsp[0].PadLeft(2 , '0') + sdatsp[1].PadLeft(2 , '0') + sdatsp[2].PadLeft(4 , '0');
 
-			string itimes = now.Hour.ToString().PadLeft(2 , '0') + now.Minute.ToString().PadLeft(2 , '0') + now.Second.ToString().PadLeft(2 , '0');
+			string sheure = now.Hour.ToString().PadLeft(2 , '0') + now.Minute.ToString().PadLeft(2 , '0') + now.Second.ToString().PadLeft(2 , '0');
 
-			return sdatann + itimes;
+			return sdatann + sheure;
 		}
 
 		public void CreaSauvegarde()

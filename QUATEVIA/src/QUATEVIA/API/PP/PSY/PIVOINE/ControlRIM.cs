@@ -170,14 +170,14 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
             {
                 var dbl = new QUATEVIA.API.PP.UTILS.BD.BDLib(this.ConnectionString);
 
-				var myPPC=new CCtrlFmtFicSep(this.FileFormatDescriptionFix);
-				myPPC.FileToProcess = FicName;
-				myPPC.ErrorFile = this.OutputDir + "\\fix_" + TypeRIM + ".ctl.err.txt";
-				myPPC.ReferenceDir = this.ReferenceDir;
-				myPPC.ResultFile = this.OutputDir + "\\fix_" + TypeRIM + ".rtt.txt";
-				myPPC.ValidFic();
+				var oCtrlFmt=new CCtrlFmtFicSep(this.FileFormatDescriptionFix);
+				oCtrlFmt.FileToProcess = FicName;
+				oCtrlFmt.ErrorFile = this.OutputDir + "\\fix_" + TypeRIM + ".ctl.err.txt";
+				oCtrlFmt.ReferenceDir = this.ReferenceDir;
+				oCtrlFmt.ResultFile = this.OutputDir + "\\fix_" + TypeRIM + ".rtt.txt";
+				oCtrlFmt.ValidFic();
 				
-				if (myPPC.NbOK > 0)
+				if (oCtrlFmt.NbOK > 0)
 				{
 					if (!File.Exists(this.ReferenceDir + "\\fix_" + TypeRIM + ".sch"))
 					{
@@ -192,11 +192,11 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
 					// Importer le fichier des lignes correctes pour controle ultérieur
 					File.Copy(this.ReferenceDir + "\\fix_" + TypeRIM + ".sch", this.OutputDir + "\\schema.ini", true);
 					// The last argument is passed through unchanged to ImporterFichier.
-					dbl.ImporterFichier(myPPC.ResultFile, "RIM_FIX", 1);
+					dbl.ImporterFichier(oCtrlFmt.ResultFile, "RIM_FIX", 1);
 					File.Delete(this.OutputDir + "\\schema.ini");
 	
 					// S'il y a des erreurs dans cette phase, créer RIM_FIX_ERR avec le résultat, sinon, créer une RIM_FIX_ERR vide
-					FileInfo fi = new FileInfo(myPPC.ErrorFile);
+					FileInfo fi = new FileInfo(oCtrlFmt.ErrorFile);
 	
 					if (fi.Length > 0)
 					{
@@ -207,7 +207,7 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
 
 						File.Delete(this.OutputDir + "\\schema.ini");
 						File.Copy(this.ReferenceDir + "\\fix_" + TypeRIM + "_err.sch", this.OutputDir + "\\schema.ini", true);
-						dbl.ImporterFichier(myPPC.ErrorFile, "RIM_FIX_ERR", 1);
+						dbl.ImporterFichier(oCtrlFmt.ErrorFile, "RIM_FIX_ERR", 1);
 						File.Delete(this.OutputDir + "\\schema.ini");
 					}
 					else
@@ -220,18 +220,18 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
 				else
 				{
 					File.Copy(this.ReferenceDir + "\\fix_" + TypeRIM + ".sch", this.OutputDir + "\\schema.ini", true);
-					dbl.ImporterFichier(myPPC.ResultFile, "RIM_FIX", 1);
+					dbl.ImporterFichier(oCtrlFmt.ResultFile, "RIM_FIX", 1);
 					File.Delete(this.OutputDir + "\\schema.ini");
 					dbl.doREQ_ACT("CREATE TABLE RIM_FIX_ERR (NOBS INTEGER,ERRCOD INTEGER)");
 				}
 
 				// The temporary files are removed whether or not any row passed. This includes the
 				// split output this method received.
-				File.Delete(myPPC.ResultFile);
-				File.Delete(myPPC.ErrorFile);
+				File.Delete(oCtrlFmt.ResultFile);
+				File.Delete(oCtrlFmt.ErrorFile);
 				File.Delete(FicName);
 				
-				myPPC.FreeRes();
+				oCtrlFmt.FreeRes();
             }
             catch (Exception e)
             {
@@ -249,15 +249,15 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
             try
             {
                 var dbl = new QUATEVIA.API.PP.UTILS.BD.BDLib(this.ConnectionString);
-				var myPPC=new CCtrlFmtFicSep(this.FileFormatDescriptionVar);
+				var oCtrlFmt=new CCtrlFmtFicSep(this.FileFormatDescriptionVar);
 
-				myPPC.FileToProcess = FicName;
-				myPPC.ErrorFile = this.OutputDir + "\\var_" + TypeRIM + ".ctl.err.txt";
-				myPPC.ReferenceDir = this.ReferenceDir;
-				myPPC.ResultFile = this.OutputDir + "\\var_" + TypeRIM + ".rtt.txt";
-				myPPC.ValidFic();
+				oCtrlFmt.FileToProcess = FicName;
+				oCtrlFmt.ErrorFile = this.OutputDir + "\\var_" + TypeRIM + ".ctl.err.txt";
+				oCtrlFmt.ReferenceDir = this.ReferenceDir;
+				oCtrlFmt.ResultFile = this.OutputDir + "\\var_" + TypeRIM + ".rtt.txt";
+				oCtrlFmt.ValidFic();
 				
-				if (myPPC.NbOK > 0)
+				if (oCtrlFmt.NbOK > 0)
 				{
 					if (!File.Exists(this.ReferenceDir + "\\var_" + TypeRIM + ".sch"))
 					{
@@ -267,11 +267,11 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
 					File.Delete(this.OutputDir + "\\schema.ini");
 					// Importer le fichier des lignes correctes pour controle ultérieur
 					File.Copy(this.ReferenceDir + "\\var_" + TypeRIM + ".sch", this.OutputDir + "\\schema.ini", true);
-					dbl.ImporterFichier(myPPC.ResultFile, "RIM_VAR", 1);
+					dbl.ImporterFichier(oCtrlFmt.ResultFile, "RIM_VAR", 1);
 					File.Delete(this.OutputDir + "\\schema.ini");
 	
 					// S'il y a des erreurs dans cette phase, créer RIM_VAR_ERR avec le résultat, sinon, créer une RIM_VAR_ERR vide
-					FileInfo fi = new FileInfo(myPPC.ErrorFile);
+					FileInfo fi = new FileInfo(oCtrlFmt.ErrorFile);
 	
 					if (fi.Length>0)
 					{
@@ -282,7 +282,7 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
 
 						File.Delete(this.OutputDir + "\\schema.ini");
 						File.Copy(this.ReferenceDir + "\\var_" + TypeRIM + "_err.sch", this.OutputDir + "\\schema.ini", true);
-						dbl.ImporterFichier(myPPC.ErrorFile, "RIM_VAR_ERR", 1);
+						dbl.ImporterFichier(oCtrlFmt.ErrorFile, "RIM_VAR_ERR", 1);
 						File.Delete(this.OutputDir + "\\schema.ini");
 					}
 					else
@@ -298,11 +298,11 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
 					dbl.doREQ_ACT("CREATE TABLE RIM_VAR_ERR (NOBS INTEGER,ERRCOD INTEGER)");
 				}
 				
-				File.Delete(myPPC.ResultFile);
-				File.Delete(myPPC.ErrorFile);
+				File.Delete(oCtrlFmt.ResultFile);
+				File.Delete(oCtrlFmt.ErrorFile);
 				File.Delete(FicName);
 				
-				myPPC.FreeRes();
+				oCtrlFmt.FreeRes();
             }
             catch (Exception e)
             {

@@ -189,9 +189,9 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
 			File.Delete(LogFile );
 
 			//cree le fichier RPS d'enregistrements a longueur fixe
-			StreamWriter swRPA = new StreamWriter(OutputDir + @"\" + FIX_RPS  , false ,Encoding.Default );
+			StreamWriter swRPS = new StreamWriter(OutputDir + @"\" + FIX_RPS  , false ,Encoding.Default );
 			//cree le fichier RPS d'enregistrements a longueur variable
-			StreamWriter swRPA_VAR= new StreamWriter(OutputDir + @"\" + VAR_RPS  , false ,Encoding.Default );
+			StreamWriter swRPS_VAR= new StreamWriter(OutputDir + @"\" + VAR_RPS  , false ,Encoding.Default );
 			// creer le fichier de log en erreur
 			StreamWriter swLOG= new StreamWriter(LogFile , false ,Encoding.Default );
 			//lecteur !
@@ -220,7 +220,7 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
 						//si ce n est pas dans la liste, on ignore la ligne
 						if( Array.IndexOf(AUTHORIZED_RPS_FORMAT, ver) != -1)
 						{
-							this.GetType().InvokeMember("DecouperRPS_" +ver, BindingFlags.InvokeMethod , null, this, new object[] {buffer , swRPA , swRPA_VAR , swLOG });
+							this.GetType().InvokeMember("DecouperRPS_" +ver, BindingFlags.InvokeMethod , null, this, new object[] {buffer , swRPS , swRPS_VAR , swLOG });
 						}
 						else
 						{
@@ -246,8 +246,8 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
 			{
 				sr.Close();
 				swLOG.Close();
-				swRPA_VAR.Close();
-				swRPA.Close();
+				swRPS_VAR.Close();
+				swRPS.Close();
 			}
 
 		}
