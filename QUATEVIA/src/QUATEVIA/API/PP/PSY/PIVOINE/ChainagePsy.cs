@@ -470,13 +470,11 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
 		/// </summary>
 		private string CalcIDSejCR(string IPP, string DateRef)
 		{
-			string r = string.Empty;
 			try
 			{
-				r = calcidsej(IPP,DateRef);
 				// Forces exactly 5 characters: positions 0-3 are the key, and position 4 is the
 				// status digit used by the export.
-				return(r.ToString().PadLeft(5).Substring(0,5));
+				return(calcidsej(IPP,DateRef).PadLeft(5).Substring(0,5));
 			}
 			catch (Exception e)
 			{

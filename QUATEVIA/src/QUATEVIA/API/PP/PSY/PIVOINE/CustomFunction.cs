@@ -68,7 +68,7 @@ namespace QUATEVIA.API.PP.PSY.PIVOINE
 				{
 					for(int i3=0; i3<10 ;i3++)
 					{
-						iEIns = Convert.ToInt32((br.ReadByte())*256 + br.ReadByte());
+						iEIns = (br.ReadByte())*256 + br.ReadByte();
 						ilong = iEIns - iEPrec ;
 												
 						if(ilong > 0)
